@@ -28,6 +28,7 @@ namespace AuroraPowerMeter.Tests
             Assert.Equal(0, meter.SetZero());
             Assert.Equal(0, meter.Measure(out power));
             Assert.Equal(0.0, power);
+            Assert.True(meter.WaveLengthCorrection(355));
             Assert.Equal(0, meter.Deactivate());
             Assert.Equal(-17000, meter.Measure(out _));
         }
@@ -74,7 +75,7 @@ namespace AuroraPowerMeter.Tests
             Assert.True(driver.ModifyTriggerLevel(1.5));
             Assert.True(driver.ModifyMultiFactor(2.0));
             Assert.True(driver.ModifyOffset(5));
-            Assert.True(driver.WaveLengthCorrection(355));
+            Assert.True(driver.ResetDevice());
         }
 
         [Fact]

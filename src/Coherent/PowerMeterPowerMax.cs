@@ -210,7 +210,7 @@ namespace AuroraPowerMeter.Coherent
 
         public bool WaveLengthCorrection(int nLength)
         {
-            return false;
+            return Send($"{CMD_SET_WAVELENGTH} {nLength}");
         }
 
         bool IPowerMeter.IsConnected()

@@ -183,13 +183,12 @@ namespace AuroraPowerMeter.Gentec
 
         public bool ResetDevice()
         {
-            string msg = SendAndRepely(CMD_RESETDEVICE);
+            // A reset answers with an empty line. SendAndRepely would turn it into null, so the
+            // reply is read here, where null only means that no reply came.
+            string msg = WriteAndReadLine(CMD_RESETDEVICE)?.Trim("\r\n ".ToCharArray());
             if (msg == null)
                 return false;
 
-            // A reset is expected to return an empty reply, but SendAndRepely already turns an
-            // empty reply into null, so this method only returns true for a reply that is
-            // non-empty after trimming is whitespace-free and empty.
             if (msg != "")
                 return false;
             return true;

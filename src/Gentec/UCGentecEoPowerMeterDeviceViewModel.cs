@@ -72,6 +72,8 @@ namespace AuroraPowerMeter.Gentec
         {
             //UI Command를 연결
             this.CMD_Connect = new DelegateCommand(Connect);
+            this.CMD_MeasureOneTime = new DelegateCommand(MeasureOneTime);
+            this.CMD_MeasurePower = new DelegateCommand(MeasurePower);
             this.CMD_StartMeasurement = new DelegateCommand(StartMeasurement);
             this.CMD_StopMeasurement = new DelegateCommand(StopMeasurement);
             this.CMD_SetZero = new DelegateCommand(SetZero);
@@ -165,6 +167,30 @@ namespace AuroraPowerMeter.Gentec
         }
         private void Connect(object obj)
         {
+            if (!this._Device.IsActivated)
+                return;
+
+            var power_meter = this._Device as PowerMeter;
+            power_meter.Reconnect();
+        }
+
+        private void MeasureOneTime(object obj)
+        {
+            if (!this._Device.IsActivated)
+                return;
+
+            var power_meter = this._Device as PowerMeter;
+            power_meter.Measure(out double _value);
+            this.CurrentPower = power_meter.MeasureResult;
+            this.PowerMeterChart.AddPoint(this.CurrentPower);
+        }
+
+        private void MeasurePower(object obj)
+        {
+            if (this.ContinuesMeasure)
+                StopMeasurement(obj);
+            else
+                StartMeasurement(obj);
         }
 
         private void StartMeasurement(object obj)
@@ -194,8 +220,7 @@ namespace AuroraPowerMeter.Gentec
             if (!this._Device.IsActivated)
                 return;
             var power_meter = this._Device as PowerMeter;
-            // The wavelength is fixed at 355 here; the Coherent driver always reports failure for
-            // this call.
+            // The wavelength is fixed at 355 here.
             power_meter.WaveLengthCorrection(355);
         }
     }
