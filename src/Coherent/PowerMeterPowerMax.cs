@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 
 namespace AuroraPowerMeter.Coherent
@@ -139,9 +140,9 @@ namespace AuroraPowerMeter.Coherent
             if( data == null || data.Length == 0 )
                 return false;
                 
-            // The reply is comma-separated and the power is its first field. double.TryParse uses
-            // the current culture.
-            return double.TryParse(data[0], out power);
+            // The reply is comma-separated and the power is its first field, written with a dot
+            // whatever the machine's locale.
+            return double.TryParse(data[0], NumberStyles.Float, CultureInfo.InvariantCulture, out power);
         }
         
 

@@ -87,9 +87,8 @@ namespace AuroraPowerMeter.Gentec
             try
             {
                 // decimal.Parse with NumberStyles.Float accepts exponent notation such as
-                // "1.23E-03". It uses the current culture, so the decimal separator depends on the
-                // machine locale.
-                decimal value = decimal.Parse(msg, NumberStyles.Float);
+                // "1.23E-03". The meter writes a dot whatever the machine's locale.
+                decimal value = decimal.Parse(msg, NumberStyles.Float, CultureInfo.InvariantCulture);
                 power = decimal.ToDouble(value);
                 return true;
             }
@@ -206,7 +205,7 @@ namespace AuroraPowerMeter.Gentec
 
         public bool ModifyTriggerLevel(double fLevel)
         {
-            string cmd = string.Format(CMD_MODIFYTRIGGERLEVEL, fLevel);
+            string cmd = string.Format(CultureInfo.InvariantCulture, CMD_MODIFYTRIGGERLEVEL, fLevel);
             string msg = SendAndRepely(cmd);
             if (msg == null)
                 return false;
@@ -218,7 +217,7 @@ namespace AuroraPowerMeter.Gentec
 
         public bool ModifyMultiFactor( double fFactor)
         {
-            string cmd = string.Format(CMD_MODIFYMULTIFACTOR, fFactor);
+            string cmd = string.Format(CultureInfo.InvariantCulture, CMD_MODIFYMULTIFACTOR, fFactor);
             string msg = SendAndRepely(cmd);
             if (msg == null)
                 return false;
@@ -231,7 +230,7 @@ namespace AuroraPowerMeter.Gentec
         public bool ModifyOffset( int nOffset )
         {
             // The int is formatted in exponent notation, e.g. 5 becomes "*OFF5.00E+00".
-            string cmd = string.Format(CMD_MODIFYOFFSET, nOffset);
+            string cmd = string.Format(CultureInfo.InvariantCulture, CMD_MODIFYOFFSET, nOffset);
             string msg = SendAndRepely(cmd);
             if (msg == null)
                 return false;

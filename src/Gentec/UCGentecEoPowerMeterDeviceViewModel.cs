@@ -153,11 +153,11 @@ namespace AuroraPowerMeter.Gentec
             if (this.ContinuesMeasure)
             {
                 this.CurrentState = "측정중";
-                power_meter.Measure(out double _value);
-                // Shows MeasureResult rather than _value, so a failed read plots the last good
-                // value again.
-                this.CurrentPower = power_meter.MeasureResult;
-                this.PowerMeterChart.AddPoint(this.CurrentPower);
+                if (power_meter.Measure(out double _value) == 0)
+                {
+                    this.CurrentPower = power_meter.MeasureResult;
+                    this.PowerMeterChart.AddPoint(this.CurrentPower);
+                }
 
             }
             else
@@ -180,7 +180,8 @@ namespace AuroraPowerMeter.Gentec
                 return;
 
             var power_meter = this._Device as PowerMeter;
-            power_meter.Measure(out double _value);
+            if (power_meter.Measure(out double _value) != 0)
+                return;
             this.CurrentPower = power_meter.MeasureResult;
             this.PowerMeterChart.AddPoint(this.CurrentPower);
         }
