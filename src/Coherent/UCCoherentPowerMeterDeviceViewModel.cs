@@ -50,7 +50,7 @@ namespace AuroraPowerMeter.Coherent
             MonitorTimer.Interval = TimeSpan.FromMilliseconds(1000);
             // Only results whose first tuple item matches this device's id reach the chart; the
             // cast assumes every payload of this event is a (string, double) tuple.
-            aurora.EventObservable.AsObservable("EVENT_ID_MEASURE_RESULT").Select(msg => ((string, double))msg.Param).Where(msg => msg.Item1 == powerMeter.DeviceId).Subscribe(power =>
+            aurora.EventObservable.AsObservable(PowerMeterEvent.EVENT_ID_MEASURE_RESULT).Select(msg => ((string, double))msg.Param).Where(msg => msg.Item1 == powerMeter.DeviceId).Subscribe(power =>
             {
                 OnPowerMeasured(power.Item2);
             });
