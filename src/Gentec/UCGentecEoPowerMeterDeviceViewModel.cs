@@ -147,7 +147,7 @@ namespace AuroraPowerMeter.Gentec
             var power_meter = this._Device as PowerMeter;
             // The port number is read from the device manager on every tick; a config that is not
             // serial makes conn null and this throws.
-            var conn = ApplicationExt.AuroraEnv(Application.Current).DeviceManager.GetDeviceConfig(this._Device.DeviceId).ConnConfig as Aurora.Api.Devices.SerialConnConfig;
+            var conn = Application.Current.AuroraEnv().DeviceManager.GetDeviceConfig(this._Device.DeviceId).ConnConfig as Aurora.Api.Devices.SerialConnConfig;
             this.CurrentPortNumber = string.Format("{0}", conn.PortNum);
 
             if (this.ContinuesMeasure)
